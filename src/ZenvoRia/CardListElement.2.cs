@@ -1,0 +1,10 @@
+namespace Resto.Front.Api.ZenvoRia
+{
+    /// <summary>
+    /// Wraps one card inside the phone search result list.
+    /// </summary>
+    public class CardListElement
+    {
+        public Card card { get; set; }
+    }
+}
