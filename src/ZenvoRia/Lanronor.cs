@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Resto.Front.Api.Plugins.Common.Logger;
 using Resto.Front.Api.ZenvoRia.Properties;
 
@@ -232,6 +233,23 @@ namespace Resto.Front.Api.ZenvoRia
 
         error = exc.Message;
         return null;
+      }
+    }
+
+    /// <summary>
+    /// The service's error body is JSON such as {"message": "..."}; that text is returned. A body
+    /// that is not such JSON comes back whole.
+    /// </summary>
+    private static string ExtractErrorMessage(string body)
+    {
+      try
+      {
+        var message = (JObject.Parse(body)["message"] as JValue)?.Value as string;
+        return string.IsNullOrEmpty(message) ? body : message;
+      }
+      catch (JsonException)
+      {
+        return body;
       }
     }
   }

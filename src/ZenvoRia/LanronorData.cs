@@ -3,7 +3,7 @@ using Resto.Front.Api.Plugins.Common.Storage.Interfaces;
 
 namespace Resto.Front.Api.ZenvoRia
 {
-  public class LanronorData : IStorageItem
+  public class LanronorData : IStorageItem, Plugins.Common.Storage.Interfaces.IStorageItem
   {
     /// <summary>
     /// The key is the order id, so storage holds at most one key per order.
