@@ -26,6 +26,7 @@ namespace FrontStandIn
         private readonly ConsoleViewManager viewManager;
         private readonly PointOfSale pointOfSale = new PointOfSale();
         private readonly User user = new User { Pin = "12344321" };
+        public User User => user;
         private readonly List<CatalogueItem> paymentTypes = new List<CatalogueItem>
         {
             new CatalogueItem("Cash"),
@@ -83,7 +84,7 @@ namespace FrontStandIn
             Plugin.Dispose();
         }
 
-        private bool Execute(string line)
+        public bool Execute(string line)
         {
             var parts = line.Split(new[] { ' ' }, 2);
             var argument = parts.Length > 1 ? parts[1].Trim() : "";
