@@ -593,6 +593,7 @@ namespace Resto.Front.Api.ZenvoRia
 			if (!Properties.Settings.Default.CandDiscount)
 			{
 				_logger.InfoOrder($"Discount cant be applied", order, nameof(SetDiscount));
+				return;
 			}
 
 			_logger.InfoOrder($"Applied discounts: " + JsonConvert.SerializeObject(order.AppliedDiscounts,
