@@ -57,7 +57,7 @@ namespace FrontStandIn
         public IFrontPlugin Plugin { get; private set; }
         public List<Order> Orders { get; } = new List<Order>();
         public Order CurrentOrder { get; private set; }
-        public int ButtonCount => menuButtons.Count + orderButtons.Count;
+        public int Registrations => menuButtons.Count + orderButtons.Count + paymentSystems.Count + externalOperations.Count;
 
         public void Start()
         {
@@ -169,12 +169,14 @@ namespace FrontStandIn
         private void Close()
         {
             var order = CurrentOrder;
-            foreach (var item in order.PaymentItems)
+            // A payment is paid once; closing a closed order again only repeats its status change.
+            foreach (var item in order.PaymentItems.Where(p => p.TransactionId == Guid.Empty))
             {
                 try
                 {
-                    item.TransactionId = Guid.NewGuid();
-                    PaymentSystemOf(item.Type)?.Pay(item.Sum, order, item, item.TransactionId, pointOfSale, user, this, pointOfSale, viewManager, item.Context);
+                    var transactionId = Guid.NewGuid();
+                    PaymentSystemOf(item.Type)?.Pay(item.Sum, order, item, transactionId, pointOfSale, user, this, pointOfSale, viewManager, item.Context);
+                    item.TransactionId = transactionId;
                 }
                 catch (Exception e) when (e is PaymentActionCancelledException || e is PaymentActionFailedException)
                 {

@@ -65,7 +65,15 @@ namespace Resto.Front.Api.ZenvoRia.Tests
 
         public LoyaltyService.Card Card(string number) => Service.Data.cards.First(c => c.cardNumber == number);
 
-        public string Log => File.ReadAllText(Path.Combine(DataDirectory, "plugin.log"));
+        /// <summary>Read with the file shared, so the plugin's log writes on other threads don't fail.</summary>
+        public string Log
+        {
+            get
+            {
+                using (var reader = new StreamReader(new FileStream(Path.Combine(DataDirectory, "plugin.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    return reader.ReadToEnd();
+            }
+        }
 
         public void Run(params string[] commands)
         {
