@@ -25,8 +25,6 @@ namespace FrontStandIn
         private readonly TextWriter output;
         private readonly ConsoleViewManager viewManager;
         private readonly PointOfSale pointOfSale = new PointOfSale();
-        private readonly User user = new User { Pin = "12344321" };
-        public User User => user;
         private readonly List<CatalogueItem> paymentTypes = new List<CatalogueItem>
         {
             new CatalogueItem("Cash"),
@@ -54,6 +52,7 @@ namespace FrontStandIn
             PluginContext.Log = new FileLog(Path.Combine(this.dataDirectory, "plugin.log"));
         }
 
+        public User User { get; } = new User { Pin = "12344321" };
         public IFrontPlugin Plugin { get; private set; }
         public List<Order> Orders { get; } = new List<Order>();
         public Order CurrentOrder { get; private set; }
@@ -152,10 +151,10 @@ namespace FrontStandIn
             var paymentSystem = PaymentSystemOf(type);
             try
             {
-                paymentSystem?.CollectData(order.Id, type.Id, user, pointOfSale, viewManager, item.Context);
+                paymentSystem?.CollectData(order.Id, type.Id, User, pointOfSale, viewManager, item.Context);
                 order.PaymentItems.Add(item);
                 Changed(order);
-                paymentSystem?.OnPaymentAdded(order, item, user, this, pointOfSale, viewManager, item.Context);
+                paymentSystem?.OnPaymentAdded(order, item, User, this, pointOfSale, viewManager, item.Context);
                 Show();
             }
             catch (Exception e) when (e is PaymentActionCancelledException || e is PaymentActionFailedException)
@@ -175,7 +174,7 @@ namespace FrontStandIn
                 try
                 {
                     var transactionId = Guid.NewGuid();
-                    PaymentSystemOf(item.Type)?.Pay(item.Sum, order, item, transactionId, pointOfSale, user, this, pointOfSale, viewManager, item.Context);
+                    PaymentSystemOf(item.Type)?.Pay(item.Sum, order, item, transactionId, pointOfSale, User, this, pointOfSale, viewManager, item.Context);
                     item.TransactionId = transactionId;
                 }
                 catch (Exception e) when (e is PaymentActionCancelledException || e is PaymentActionFailedException)
@@ -196,12 +195,12 @@ namespace FrontStandIn
                 if (sum == "")
                 {
                     foreach (var item in CurrentOrder.PaymentItems.Where(p => PaymentSystemOf(p.Type) != null))
-                        PaymentSystemOf(item.Type).ReturnPayment(item.Sum, CurrentOrder.Id, item.Type.Id, item.TransactionId, pointOfSale, user, pointOfSale, viewManager, item.Context);
+                        PaymentSystemOf(item.Type).ReturnPayment(item.Sum, CurrentOrder.Id, item.Type.Id, item.TransactionId, pointOfSale, User, pointOfSale, viewManager, item.Context);
                 }
                 else
                 {
                     var type = paymentTypes.First(t => PaymentSystemOf(t) != null);
-                    PaymentSystemOf(type).ReturnPaymentWithoutOrder(decimal.Parse(sum, CultureInfo.InvariantCulture), null, type.Id, pointOfSale, user, pointOfSale, viewManager);
+                    PaymentSystemOf(type).ReturnPaymentWithoutOrder(decimal.Parse(sum, CultureInfo.InvariantCulture), null, type.Id, pointOfSale, User, pointOfSale, viewManager);
                 }
                 output.WriteLine("Возврат выполнен");
             }
@@ -211,7 +210,7 @@ namespace FrontStandIn
             }
         }
 
-        private Order OrderOf(IOrder order) => Orders.First(o => o.Id == order.Id);
+        private Order OrderOf(Guid orderId) => Orders.First(o => o.Id == orderId);
 
         private void Changed(Order order)
         {
@@ -228,7 +227,7 @@ namespace FrontStandIn
 
         public IEnumerable<IDiscountType> GetDiscountTypes() => discountTypes;
 
-        public IOrder GetOrderById(Guid orderId) => Orders.First(o => o.Id == orderId);
+        public IOrder GetOrderById(Guid orderId) => OrderOf(orderId);
 
         public bool TryEditCurrentOrder(Action<(IOrder order, IOperationService operationService, IViewManager viewManager)> edit)
         {
@@ -259,7 +258,7 @@ namespace FrontStandIn
         {
             foreach (var (orderId, change) in ((EditSession)session).Changes)
             {
-                var order = Orders.First(o => o.Id == orderId);
+                var order = OrderOf(orderId);
                 change(order);
                 Changed(order);
             }
@@ -267,28 +266,28 @@ namespace FrontStandIn
 
         public ICredentials AuthenticateByPin(string pin)
         {
-            if (pin != user.Pin)
+            if (pin != User.Pin)
                 throw new UnauthorizedAccessException("Неверный PIN");
             return new Credentials();
         }
 
         public ICredentials AuthenticateByUser(IUser user, Guid requestId)
         {
-            if (user != this.user)
+            if (user != User)
                 throw new UnauthorizedAccessException("Неизвестный пользователь");
             return new Credentials();
         }
 
         public void AddFlexibleSumDiscount(decimal sum, IDiscountType discountType, IOrder order, ICredentials credentials)
         {
-            OrderOf(order).Discounts.Add(new DiscountItem { Discount = new Discount { DiscountType = discountType }, DiscountSum = sum });
-            Changed(OrderOf(order));
+            OrderOf(order.Id).Discounts.Add(new DiscountItem { Discount = new Discount { DiscountType = discountType }, DiscountSum = sum });
+            Changed(OrderOf(order.Id));
         }
 
         public void DeleteDiscount(IDiscount discount, IOrder order, ICredentials credentials)
         {
-            OrderOf(order).Discounts.RemoveAll(d => d.Discount == discount);
-            Changed(OrderOf(order));
+            OrderOf(order.Id).Discounts.RemoveAll(d => d.Discount == discount);
+            Changed(OrderOf(order.Id));
         }
 
         /// <summary>Every caller in the plugin passes no items, so nothing reaches this.</summary>
@@ -300,7 +299,7 @@ namespace FrontStandIn
         public void ChangePaymentItemSum(decimal sum, decimal minSum, decimal maxSum, IPaymentItem paymentItem, IOrder order, ICredentials credentials)
         {
             ((PaymentItem)paymentItem).Sum = sum;
-            Changed(OrderOf(order));
+            Changed(OrderOf(order.Id));
         }
     }
 }
