@@ -199,7 +199,7 @@ namespace Resto.Front.Api.ZenvoRia
 				PluginContext.Operations.TryEditCurrentOrder((editCtx) =>
 				{
 					ShowClientInfo(editCtx, data);
-					if (data.card.discount > 0)
+					if (data.card.discount > 0 && Storage.GetData(request.orderId) != null)
 					{
 						// The discount is a percentage of FullSum rounded to 2 places: 10% of
 						// 1234.56 is 123.456, which becomes 123.46. Math.Round rounds an exact
@@ -455,7 +455,7 @@ namespace Resto.Front.Api.ZenvoRia
 			});
 			data = Storage.GetData(ctx.order.Id);
 			ShowClientInfo(ctx, data);
-			if (data.card.discount > 0)
+			if (data.card.discount > 0 && Storage.GetData(ctx.order.Id) != null)
 			{
 				SetDiscount(Math.Round(data.card.discount * ctx.order.FullSum / 100, 2), ctx.order, ctx.operationService, null);
 			}

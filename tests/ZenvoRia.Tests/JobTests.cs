@@ -101,13 +101,18 @@ namespace Resto.Front.Api.ZenvoRia.Tests
         [Fact]
         public void StatusLevelCardDiscountIsAppliedAndUnbindRemovesIt()
         {
-            using (var t = new Harness("StatusLevel", "barcode 1001\n1\n2\n"))
+            using (var t = new Harness("StatusLevel", "barcode 1001\n1\n2\nbarcode 1001\n2\n"))
             {
                 t.Run("order 1234.56", "button");
                 var discount = t.Order.Discounts.Single();
                 Assert.Equal(123.46m, discount.DiscountSum);
                 Assert.Equal("MOP", discount.Discount.DiscountType.Name);
 
+                t.Run("button");
+                Assert.Null(Binding(t));
+                Assert.Empty(t.Order.Discounts);
+
+                // Отвязать at the card's first display leaves no discount either.
                 t.Run("button");
                 Assert.Null(Binding(t));
                 Assert.Empty(t.Order.Discounts);
