@@ -87,7 +87,7 @@ namespace Resto.Front.Api.ZenvoRia
                 (decimal)calcResponse.bonuses.availableBonus,
                 paymentItem,
                 order,
-                operationService.AuthenticateByPin("<DEDICATED_USER_PIN>")
+                operationService.AuthenticateByPin(Settings.Default.user_pin)
             );
         }
 

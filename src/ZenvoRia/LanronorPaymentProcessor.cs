@@ -193,7 +193,7 @@ namespace Resto.Front.Api.ZenvoRia
 
                 // The payment sum is set by the loyalty service, not typed by the cashier. The
                 // double is cast to decimal, for example availableBonus 150.5 becomes 150.5m.
-                operationService.ChangePaymentItemSum((decimal)response.bonuses.availableBonus, 0, (decimal)response.bonuses.availableBonus, paymentItem, order, Plugins.Common.Helpers.CredentialsHelper.GetCredentials());
+                operationService.ChangePaymentItemSum((decimal)response.bonuses.availableBonus, 0, (decimal)response.bonuses.availableBonus, paymentItem, order, Plugins.Common.Helpers.CredentialsHelper.GetCredentials(Settings.Default.user_pin));
             }
             catch (PaymentActionCancelledException ex)
             {

@@ -122,7 +122,7 @@ namespace Resto.Front.Api.ZenvoRia
                 PluginContext.Operations.TryEditCurrentOrder(ctx2 =>
                 {
                     ShowClientInfo(ctx2, data);
-                    if (data.card.discount > 0)
+                    if (data.card.discount > 0 && Storage.GetData(request.orderId) != null)
                     {
                         SetDiscount(Math.Round(data.card.discount * order.FullSum / 100, 2), order, ctx2.Item2, null);
                     }
@@ -180,14 +180,14 @@ namespace Resto.Front.Api.ZenvoRia
                     PluginContext.Log.InfoFormat("Change type {0}", item.Type.Name);
                     editSession.ChangePaymentItemSum(sum, min, max, item, order);
                 }
-                operations.SubmitChanges(editSession, operations.AuthenticateByPin("12344321"));
+                operations.SubmitChanges(editSession, operations.AuthenticateByPin(Settings.Default.user_pin));
             }
             else if (sum != 0)
             {
                 PluginContext.Log.InfoFormat("add type {0}", type.Name);
                 var paymentItem = editSession.AddPaymentItem(sum, null, type, order);
                 editSession.ChangePaymentItemSum(sum, min, max, paymentItem, order);
-                operations.SubmitChanges(editSession, operations.AuthenticateByPin("12344321"));
+                operations.SubmitChanges(editSession, operations.AuthenticateByPin(Settings.Default.user_pin));
             }
         }
 
@@ -199,6 +199,11 @@ namespace Resto.Front.Api.ZenvoRia
             {
                 decimal sum = ctx.order.ResultSum - (ctx.payments.FirstOrDefault(x => x.Type.Id == PaymentType?.Id)?.Sum ?? 0);
                 Lanronor.Accumulation(Settings.Default.campaignId, data.card.cardNumber, sum, out string errors);                
+                if (!string.IsNullOrEmpty(errors))
+                {
+                    PluginContext.Log.Error("Error on accumulate bonuses: " + errors);
+                    PluginContext.Operations.AddErrorMessage("Бонусы не начислены: " + errors, "Lanronor");
+                }
             }            
         }
 
@@ -267,10 +272,15 @@ namespace Resto.Front.Api.ZenvoRia
                 }
                 card = response.card;
             }
+            if (card == null)
+            {
+                ctx.viewManager.ShowErrorPopup("Карта не найдена");
+                return;
+            }
             Storage.AddData(new LanronorData() { card = card, orderId = ctx.order.Id }, true);
             data = Storage.GetData(ctx.order.Id);
             ShowClientInfo(ctx, data);
-            if(data.card.discount > 0)
+            if(data.card.discount > 0 && Storage.GetData(ctx.order.Id) != null)
             {
                 SetDiscount(Math.Round(data.card.discount * ctx.order.FullSum / 100, 2), ctx.order, ctx.operation);
             }
@@ -345,6 +355,8 @@ namespace Resto.Front.Api.ZenvoRia
             try
             {
                 GetCampaignsResponse response = Lanronor.GetCampaigns(out string errors);
+                if (string.IsNullOrEmpty(errors) && response.campaigns.Count == 0)
+                    errors = "нет кампаний лояльности";
                 if (!string.IsNullOrEmpty(errors))
                 {
                     PluginContext.Operations.AddErrorMessage("TravelLine: " + errors, "TravelLine");
@@ -402,7 +414,7 @@ namespace Resto.Front.Api.ZenvoRia
             PluginContext.Log.Info("Discounts: " + JsonConvert.SerializeObject(order.AppliedDiscounts, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore }));
 
             var applyedSum = order.AppliedDiscounts.FirstOrDefault();
-            if(applyedSum != null && applyedSum.Discount.DiscountType.Id == DiscountType.Id && applyedSum.DiscountSum == discount_sum)
+            if(applyedSum != null && applyedSum.Discount.DiscountType.Id == DiscountType?.Id && applyedSum.DiscountSum == discount_sum)
             {
                 PluginContext.Log.Info("Скидка уже присутствует");
                 return;
@@ -419,11 +431,11 @@ namespace Resto.Front.Api.ZenvoRia
             {
                 if (discount_sum > 0)
                 {
-                    os.AddFlexibleSumDiscount(discount_sum, DiscountType, PluginContext.Operations.GetOrderById(order.Id), os.AuthenticateByPin("12344321"));
+                    os.AddFlexibleSumDiscount(discount_sum, DiscountType, PluginContext.Operations.GetOrderById(order.Id), os.AuthenticateByPin(Settings.Default.user_pin));
                     if (itemsIdWithSum != null)
                     {
                         os.ChangeSelectiveDiscount(itemsIdWithSum.Where(x => x.Item2 > 0).ToList(),
-                           PluginContext.Operations.GetOrderById(order.Id), DiscountType, os.AuthenticateByPin("12344321"));
+                           PluginContext.Operations.GetOrderById(order.Id), DiscountType, os.AuthenticateByPin(Settings.Default.user_pin));
                     }
                 }
             }
@@ -450,7 +462,7 @@ namespace Resto.Front.Api.ZenvoRia
                 if (order.AppliedDiscounts.FirstOrDefault(a => a.Discount.DiscountType.Id == DiscountType.Id)?.Discount != null)
                 {
                     os.DeleteDiscount(order.AppliedDiscounts.FirstOrDefault(a => a.Discount.DiscountType.Id == DiscountType.Id)?.Discount,
-                       PluginContext.Operations.GetOrderById(order.Id), os.AuthenticateByPin("12344321"));
+                       PluginContext.Operations.GetOrderById(order.Id), os.AuthenticateByPin(Settings.Default.user_pin));
                 }
             }
             catch (Exception ex)

@@ -284,7 +284,7 @@ namespace Resto.Front.Api.ZenvoRia
 				}
 				// With no existing item and a zero sum, no changes are made and the session is
 				// never submitted.
-				operations.SubmitChanges(session, CredentialsHelper.GetCredentials());
+				operations.SubmitChanges(session, CredentialsHelper.GetCredentials(Properties.Settings.Default.user_pin));
 			}
 			else if (sum != 0)
 			{
@@ -293,7 +293,7 @@ namespace Resto.Front.Api.ZenvoRia
 				// Added and then given its limits in the same session, so both take effect in one
 				// submit.
 				session.ChangePaymentItemSum(sum, min, max, paymentItem, order);
-				operations.SubmitChanges(session, CredentialsHelper.GetCredentials());
+				operations.SubmitChanges(session, CredentialsHelper.GetCredentials(Properties.Settings.Default.user_pin));
 			}
 		}
 
@@ -448,6 +448,13 @@ namespace Resto.Front.Api.ZenvoRia
 				card = getCardByPhone.card;
 			}
 
+			// Another kind of input result, or a lookup that returned no card, binds nothing.
+			if (card == null)
+			{
+				ctx.viewManager.ShowErrorPopup("Карта не найдена");
+				return;
+			}
+
 			Storage.AddData(new LanronorData
 			{
 				card = card,
@@ -534,6 +541,9 @@ namespace Resto.Front.Api.ZenvoRia
 			{
 				_logger.Info("InitLoyalty", "InitLoyalty");
 				var response = Lanronor.GetCampaigns(out var errorString);
+				// An empty campaign list is treated as a failed request.
+				if (string.IsNullOrEmpty(errorString) && response.campaigns.Count == 0)
+					errorString = "нет кампаний лояльности";
 				// When the campaign request fails, all three capability flags are switched off and
 				// saved.
 				if (!string.IsNullOrEmpty(errorString))
@@ -602,7 +612,7 @@ namespace Resto.Front.Api.ZenvoRia
 			var alreadySetDiscount = order.AppliedDiscounts.FirstOrDefault();
 			// Only the first applied discount is compared; if it is of our type with the same sum,
 			// nothing is reapplied.
-			if (alreadySetDiscount != null && alreadySetDiscount.Discount.DiscountType.Id == DiscountType.Id && alreadySetDiscount.DiscountSum == discount_sum)
+			if (alreadySetDiscount != null && alreadySetDiscount.Discount.DiscountType.Id == DiscountType?.Id && alreadySetDiscount.DiscountSum == discount_sum)
 			{
 				_logger.InfoOrder($"Discount already applied", order, nameof(SetDiscount));
 				return;
@@ -623,11 +633,11 @@ namespace Resto.Front.Api.ZenvoRia
 				{
 					// The order is read again by Id so that the state after ClearDiscount is
 					// passed on.
-					os.AddFlexibleSumDiscount(discount_sum, DiscountType, PluginContext.Operations.GetOrderById(order.Id), CredentialsHelper.GetCredentials());
+					os.AddFlexibleSumDiscount(discount_sum, DiscountType, PluginContext.Operations.GetOrderById(order.Id), CredentialsHelper.GetCredentials(Properties.Settings.Default.user_pin));
 					if (itemsIdWithSum != null)
 					{
 						// Only items with a positive sum are passed on.
-						os.ChangeSelectiveDiscount(itemsIdWithSum.Where(x => x.Item2 > 0).ToList(), PluginContext.Operations.GetOrderById(order.Id), DiscountType, CredentialsHelper.GetCredentials());
+						os.ChangeSelectiveDiscount(itemsIdWithSum.Where(x => x.Item2 > 0).ToList(), PluginContext.Operations.GetOrderById(order.Id), DiscountType, CredentialsHelper.GetCredentials(Properties.Settings.Default.user_pin));
 					}
 				}
 			}
@@ -656,7 +666,7 @@ namespace Resto.Front.Api.ZenvoRia
 				if (order.AppliedDiscounts.FirstOrDefault(a => a.Discount.DiscountType.Id == DiscountType.Id)?.Discount != null)
 				{
 					os.DeleteDiscount(order.AppliedDiscounts.FirstOrDefault(a => a.Discount.DiscountType.Id == DiscountType.Id)?.Discount,
-						PluginContext.Operations.GetOrderById(order.Id), CredentialsHelper.GetCredentials());
+						PluginContext.Operations.GetOrderById(order.Id), CredentialsHelper.GetCredentials(Properties.Settings.Default.user_pin));
 				}
 			}
 			catch (Exception e)

@@ -103,6 +103,9 @@ namespace Resto.Front.Api.ZenvoRia.Tests
         {
             using (var t = new Harness("StatusLevel", "barcode 1001\n1\n2\nbarcode 1001\n2\n"))
             {
+                // The front's user for the plugin has its own PIN, set in user_pin.
+                t.Front.User.Pin = "5555";
+                Settings.Default["user_pin"] = "5555";
                 t.Run("order 1234.56", "button");
                 var discount = t.Order.Discounts.Single();
                 Assert.Equal(123.46m, discount.DiscountSum);

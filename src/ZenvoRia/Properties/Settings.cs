@@ -30,6 +30,14 @@ namespace Resto.Front.Api.ZenvoRia.Properties
             get { return (string)this["api_key"]; }
         }
 
+        [ApplicationScopedSetting]
+        [DebuggerNonUserCode]
+        [DefaultSettingValue("<DEDICATED_USER_PIN>")]
+        public string user_pin
+        {
+            get { return (string)this["user_pin"]; }
+        }
+
         [UserScopedSetting]
         [DebuggerNonUserCode]
         [DefaultSettingValue("")]
