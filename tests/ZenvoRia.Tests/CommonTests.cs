@@ -45,13 +45,23 @@ namespace Resto.Front.Api.ZenvoRia.Tests
         }
 
         [Fact]
-        public void UnreadableFileGivesEmptyListAndIsWrittenBack()
+        public void UnreadableFileIsKeptAsideAndGivesAnEmptyListWrittenBack()
         {
             Directory.CreateDirectory(directory);
             File.WriteAllText(DataFile, "{ not json");
 
             Assert.Empty(Open().GetData());
             Assert.Equal("[]", File.ReadAllText(DataFile).Trim());
+            Assert.Equal("{ not json", File.ReadAllText(DataFile + ".bak"));
+        }
+
+        [Fact]
+        public void FailedSaveReachesTheCaller()
+        {
+            Directory.CreateDirectory(DataFile + ".tmp");
+            var storage = Open();
+
+            Assert.ThrowsAny<Exception>(() => storage.Add(new LanronorData { orderId = Guid.NewGuid() }));
         }
 
         [Fact]

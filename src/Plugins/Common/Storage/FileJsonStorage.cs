@@ -18,6 +18,7 @@ namespace Resto.Front.Api.Plugins.Common.Storage
         /// data.json.
         /// </summary>
         private const string TempFileSuffix = ".tmp";
+        private const string UnreadableFileSuffix = ".bak";
         private readonly PluginLogger _logger = new PluginLogger($"{nameof(FileJsonStorage<T>)}<{typeof(T).Name}>");
         protected readonly string FilePath;
         /// <summary>
@@ -123,6 +124,10 @@ namespace Resto.Front.Api.Plugins.Common.Storage
             catch (Exception e)
             {
                 _logger.Error($"Error on deserialize data from file '{FilePath}' to object '{typeof(T).Name}'", e);
+                // The next save replaces the file, so its content is first copied aside, for
+                // example to data.json.bak.
+                try { File.Copy(FilePath, FilePath + UnreadableFileSuffix, true); }
+                catch (Exception copyError) { _logger.Error($"Error on copy unreadable file '{FilePath}'", copyError); }
                 return null;
             }
         }
@@ -151,9 +156,10 @@ namespace Resto.Front.Api.Plugins.Common.Storage
             }
             catch (Exception e)
             {
-                // Errors are only logged, never rethrown, so callers cannot tell that the data did
-                // not reach disk.
+                // Errors are logged and rethrown, so callers learn that the data did not reach
+                // disk.
                 _logger.Error($"Error on save data to file '{FilePath}'", e);
+                throw;
             }
             finally
             {

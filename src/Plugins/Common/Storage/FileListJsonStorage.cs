@@ -118,7 +118,9 @@ namespace Resto.Front.Api.Plugins.Common.Storage
             }
             catch (Exception e)
             {
+                // Rethrown, so the change that called for this save is known to be unsaved.
                 _logger.Error($"Error on save data to '{FilePath}'", e, nameof(SaveInternal));
+                throw;
             }
         }
 
@@ -163,9 +165,12 @@ namespace Resto.Front.Api.Plugins.Common.Storage
                 return;
             }
 
-            // With a delay, the timer is stored only when none is pending. SaveInternal clears it
-            // before writing.
-            Interlocked.CompareExchange(ref dealyedSaveTimer, new Timer(_ => SaveInternal(), null, delayedSavePauseMs, Timeout.Infinite), null);
+            // With a delay, the timer is stored only when none is pending; otherwise the pending
+            // save writes this change too and the new timer is dropped. SaveInternal clears it
+            // before writing, and has logged a failure that the timer thread has no caller to tell.
+            var timer = new Timer(_ => { try { SaveInternal(); } catch (Exception) { } }, null, delayedSavePauseMs, Timeout.Infinite);
+            if (Interlocked.CompareExchange(ref dealyedSaveTimer, timer, null) != null)
+                timer.Dispose();
         }
 
 
@@ -183,8 +188,10 @@ namespace Resto.Front.Api.Plugins.Common.Storage
                 data = loaded == null ? new List<T>() : loaded.Where(a => a != null).ToList();
             }
             // The data is saved straight after loading, so a file that failed to deserialize is
-            // overwritten with the empty list.
-            SaveData();
+            // overwritten with the empty list once Load has copied it aside. Nothing is lost when
+            // this save fails, so its error is only logged.
+            try { SaveData(); }
+            catch (Exception) { }
             return GetData();
         }
 
@@ -545,9 +552,10 @@ namespace Resto.Front.Api.Plugins.Common.Storage
         /// <param name="throwExceptionIfNotFound">Выбсрасывать исключение, если элемент не найден</param>
         public T UpdateItem(Func<T, bool> filter, Action<T> updateFunc, bool throwExceptionIfNotFound = false)
         {
+            T itemToUpdate;
             lock (dataSync)
             {
-                var itemToUpdate = data.FirstOrDefault(filter);
+                itemToUpdate = data.FirstOrDefault(filter);
                 if (itemToUpdate == null)
                 {
                     if (throwExceptionIfNotFound)
@@ -568,9 +576,9 @@ namespace Resto.Front.Api.Plugins.Common.Storage
             }
 
             SaveData();
-            // The item is looked up again with the filter. If updateFunc changed fields the filter
-            // checks, this can return another item or null.
-            return FirstOrDefault(filter);
+            // The updated item itself is returned, even when updateFunc changed fields the filter
+            // checks.
+            return itemToUpdate;
         }
 
 
