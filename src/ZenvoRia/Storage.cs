@@ -102,7 +102,7 @@ namespace Resto.Front.Api.ZenvoRia
             if (orderId != null) this.Sync(orderId.Value);
         }
 
-        internal void RemoveAllata()
+        internal void RemoveAllData()
         {
             storage.RemoveAllData();
         }

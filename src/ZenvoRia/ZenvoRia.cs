@@ -438,14 +438,14 @@ namespace Resto.Front.Api.ZenvoRia
 				// Only one of the casts matches, so the chain takes the number from whichever
 				// input tab produced the result.
 				var cardNumber = (result as BarcodeInputDialogResult)?.Barcode ?? (result as CardInputDialogResult)?.Track2 ?? (result as StringInputDialogResult)?.Result;
-				var getCardByPhone = Lanronor.GetClientByCard(Properties.Settings.Default.campaignId,
+				var getClientByCardResponse = Lanronor.GetClientByCard(Properties.Settings.Default.campaignId,
 					cardNumber, out var errorString);
 				if (!string.IsNullOrEmpty(errorString))
 				{
 					ctx.viewManager.ShowErrorPopup(errorString);
 					return;
 				}
-				card = getCardByPhone.card;
+				card = getClientByCardResponse.card;
 			}
 
 			// Another kind of input result, or a lookup that returned no card, binds nothing.

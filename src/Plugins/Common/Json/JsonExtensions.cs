@@ -23,7 +23,7 @@ namespace Resto.Front.Api.Plugins.Common.Json
         /// The enum converter is layered before indentation. Each step builds a new settings
         /// object, so the caller's own Formatting is left as it was set.
         /// </summary>
-        public static string ToJson(this object obj, bool enumAsString, bool intended, JsonSerializerSettings serializeSettings = null)
+        public static string ToJson(this object obj, bool enumAsString, bool indented, JsonSerializerSettings serializeSettings = null)
         {
             if (serializeSettings is null)
             {
@@ -33,7 +33,7 @@ namespace Resto.Front.Api.Plugins.Common.Json
             {
                 serializeSettings = JsonSettings.WithEnumAsString(serializeSettings);
             }
-            if (intended)
+            if (indented)
             {
                 serializeSettings = JsonSettings.WithFormatting(serializeSettings, Formatting.Indented);
             }

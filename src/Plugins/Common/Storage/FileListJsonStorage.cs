@@ -25,7 +25,7 @@ namespace Resto.Front.Api.Plugins.Common.Storage
         /// <summary>
         /// Holds the pending delayed-save timer; it is null when none is scheduled.
         /// </summary>
-        private Timer dealyedSaveTimer;
+        private Timer delayedSaveTimer;
         private int disposeState;
 
         private bool delaySave => delayedSavePauseMs > 0;
@@ -67,7 +67,7 @@ namespace Resto.Front.Api.Plugins.Common.Storage
             }
             catch (Exception ex)
             {
-                _logger.Error("Erron on dispose", ex, nameof(Dispose));
+                _logger.Error("Error on dispose", ex, nameof(Dispose));
                 Interlocked.Exchange(ref disposeState, 0);
             }
         }
@@ -105,7 +105,7 @@ namespace Resto.Front.Api.Plugins.Common.Storage
             {
                 // Takes the current timer out and disposes it, so a pending delayed save does not
                 // run after this write. A later SaveData can then schedule a new one.
-                Interlocked.CompareExchange(ref dealyedSaveTimer, null, dealyedSaveTimer)?.Dispose();
+                Interlocked.CompareExchange(ref delayedSaveTimer, null, delayedSaveTimer)?.Dispose();
             }
 
             try
@@ -169,7 +169,7 @@ namespace Resto.Front.Api.Plugins.Common.Storage
             // save writes this change too and the new timer is dropped. SaveInternal clears it
             // before writing, and has logged a failure that the timer thread has no caller to tell.
             var timer = new Timer(_ => { try { SaveInternal(); } catch (Exception) { } }, null, delayedSavePauseMs, Timeout.Infinite);
-            if (Interlocked.CompareExchange(ref dealyedSaveTimer, timer, null) != null)
+            if (Interlocked.CompareExchange(ref delayedSaveTimer, timer, null) != null)
                 timer.Dispose();
         }
 
