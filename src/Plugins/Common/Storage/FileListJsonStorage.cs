@@ -1,3 +1,4 @@
+using Resto.Front.Api.Plugins.Common.Consts;
 using Resto.Front.Api.Plugins.Common.Logger;
 using Resto.Front.Api.Plugins.Common.Storage.Interfaces;
 using Resto.Front.Api.Plugins.Common.Storage.Models;
@@ -38,7 +39,7 @@ namespace Resto.Front.Api.Plugins.Common.Storage
         {
             // Seconds become milliseconds, for example 5 gives 5000. Null options or a null delay
             // give 0, which means every change is saved at once.
-            delayedSavePauseMs = (options?.DelaySavePauseSec ?? 0)*1000;
+            delayedSavePauseMs = (options?.DelaySavePauseSec ?? 0) * Time.SEC_TO_MS;
             // The file is read, and written back, as soon as the storage is created.
             ReloadData();
         }
