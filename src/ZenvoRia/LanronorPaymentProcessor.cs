@@ -5,7 +5,7 @@ using Resto.Front.Api.Data.Security;
 using Resto.Front.Api.Exceptions;
 using Resto.Front.Api.Extensions;
 using Resto.Front.Api.Plugins.Common.Helpers;
-using Resto.Front.Api.ZenvoRia;
+using Resto.Front.Api.Plugins.Common.Logger;
 using Resto.Front.Api.UI;
 using Resto.Front.Api.ZenvoRia.Properties;
 using System;
@@ -21,8 +21,8 @@ namespace Resto.Front.Api.ZenvoRia
     {
 
 
-        private static readonly Front.Api.Plugins.Common.Logger.PluginLogger _logger =
-            new Front.Api.Plugins.Common.Logger.PluginLogger(nameof(LanronorPaymentProcessor));
+        private static readonly PluginLogger _logger =
+            new PluginLogger(nameof(LanronorPaymentProcessor));
 
         /// <summary>
         /// Идентифицирует кредитную систему 
@@ -191,9 +191,8 @@ namespace Resto.Front.Api.ZenvoRia
                 // throws, and the general catch logs it and rethrows.
                 CalcResponse response = context.GetRollbackData<CalcResponse>();
 
-                // The payment sum is set by the loyalty service, not typed by the cashier. The
-                // double is cast to decimal, for example availableBonus 150.5 becomes 150.5m.
-                operationService.ChangePaymentItemSum((decimal)response.bonuses.availableBonus, 0, (decimal)response.bonuses.availableBonus, paymentItem, order, Plugins.Common.Helpers.CredentialsHelper.GetCredentials(Settings.Default.user_pin));
+                // The payment sum is set by the loyalty service, not typed by the cashier.
+                operationService.ChangePaymentItemSum(response.bonuses.availableBonus, 0, response.bonuses.availableBonus, paymentItem, order, CredentialsHelper.GetCredentials(Settings.Default.user_pin));
             }
             catch (PaymentActionCancelledException ex)
             {

@@ -14,20 +14,15 @@ namespace Resto.Front.Api.ZenvoRia
     /// </summary>
     public class LanronorStorage : IDisposable
     {
-        private static readonly Front.Api.Plugins.Common.Logger.PluginLogger _logger =
-            new Front.Api.Plugins.Common.Logger.PluginLogger(nameof(LanronorStorage));
+        private static readonly PluginLogger _logger =
+            new PluginLogger(nameof(LanronorStorage));
 
-        private const string FileName = @"data.json";
+        private const string FileName = "data.json";
 
         private int disposeState;
 
         private readonly FileListJsonStorage<LanronorData> storage =
             new FileListJsonStorage<LanronorData>(new FileListJsonStorageOptions(FileName));
-
-        public LanronorStorage()
-        {
-
-        }
 
         private bool IsDisposed => Volatile.Read(ref disposeState) != 0;
 
@@ -64,8 +59,7 @@ namespace Resto.Front.Api.ZenvoRia
 
             // AddData keeps at most one item per orderId, so the first match is the order's item.
             // Null is returned for an unknown order.
-            var selected = storage.GetData(x => x.orderId == orderId);
-            return selected.FirstOrDefault();
+            return storage.GetData(x => x.orderId == orderId).FirstOrDefault();
         }
 
         public void AddData(LanronorData data)

@@ -134,10 +134,8 @@ namespace Resto.Front.Api.ZenvoRia
           return;
         }
 
-        var isAdded = value.EventType == EntityEventType.Added;
-
         // New orders are only recorded, never queued, even if they are already Closed.
-        if (isAdded)
+        if (value.EventType == EntityEventType.Added)
         {
           orders.AddOrUpdate(value.Entity.Id, value.Entity.Status, (id, status) => value.Entity.Status);
           _logger.InfoOrder($"Order was added ({value.Entity.Status})", value.Entity, "OnNext");

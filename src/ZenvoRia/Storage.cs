@@ -3,10 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.Remoting.Contexts;
-using System.Runtime.Remoting.Messaging;
-using System.Timers;
-using static System.Net.Mime.MediaTypeNames;
 
 namespace Resto.Front.Api.ZenvoRia
 {

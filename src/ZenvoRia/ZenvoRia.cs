@@ -67,7 +67,7 @@ namespace Resto.Front.Api.ZenvoRia
 				// properties loaded from the campaign.
 				InitLoyalty();
 
-				disposables.Push(PluginContext.Operations.AddButtonToPluginsMenu("TravelLine: настройка", (Action<(IViewManager viewManager, IReceiptPrinter printer)>)SetupLanronor));
+				disposables.Push(PluginContext.Operations.AddButtonToPluginsMenu("TravelLine: настройка", SetupLanronor));
 
 				disposables.Push(PluginContext.Operations.AddButtonToOrderEditScreen(
 					  "TravelLine Loyalty",
@@ -243,16 +243,15 @@ namespace Resto.Front.Api.ZenvoRia
 
 					// The whole available bonus becomes the payment sum and its upper bound, with
 					// 0 as the lower bound.
-					SetType(PaymentType, ctx.order.Id, (decimal)loyaltyRedeemResponse.bonuses.availableBonus, 0,
-						(decimal)loyaltyRedeemResponse.bonuses.availableBonus, ctx.operationService);
+					SetType(PaymentType, ctx.order.Id, loyaltyRedeemResponse.bonuses.availableBonus, 0,
+						loyaltyRedeemResponse.bonuses.availableBonus, ctx.operationService);
 				}
-				var order = ctx.order;
 				// This runs whether or not redeem is set, so the card discount is reapplied each
 				// time the payment screen opens; SetDiscount returns early when the same sum is
 				// already applied.
 				if (data != null && data.card?.discount > 0)
 				{
-					SetDiscount(Math.Round(data.card.discount * order.FullSum / 100, 2), order, ctx.operationService, null);
+					SetDiscount(Math.Round(data.card.discount * ctx.order.FullSum / 100, 2), ctx.order, ctx.operationService, null);
 				}
 			}
 			catch (Exception e)

@@ -429,7 +429,7 @@ namespace Resto.Front.Api.Plugins.Common.Storage
         /// <returns>Список идентификаторов удаленных элементов, т.е. идентификаторов</returns>
         public List<string> RemoveAllAndReturnIds(Func<T, bool> filter)
         {
-            var result = new List<string>();
+            List<string> result;
             lock (dataSync)
             {
                 result = data
