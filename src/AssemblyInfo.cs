@@ -1,7 +1,6 @@
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Resto.Front.Api.Attributes;
-using Resto.Front.Api.Plugins.Common.Logger;
 
 // Информация об этой сборке (библиотеке) есть в виде набора следующих атрибутов.
 // Чтобы изменить значения этих атрибутов, нужно их изменить здесь.
